@@ -1588,7 +1588,7 @@ namespace ApplicationConfigurationManager
                 selectedNode.Text = dlg.Caption;
                 if (reordered)
                 {
-                    treeView1.Nodes.Remove(selectedNode);
+                    _rootTabsNode.Nodes.Remove(selectedNode);
                     if (dlg.InsertWith != null)
                         _rootTabsNode.Nodes.Insert(_rootTabsNode.Nodes.IndexOf(FindNodeWithTag(_rootTabsNode.Nodes, dlg.InsertWith)), selectedNode);
                     else

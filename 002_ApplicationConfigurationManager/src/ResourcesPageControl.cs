@@ -751,10 +751,10 @@ namespace ApplicationConfigurationManager
                     }
                     if (!alreadyExists)
                     {
-                        Util.AddConnection(_connectionsXML, connectionNode);
                         // New items are appended to the end of the list. Geodatabase-before-web
-                        // ordering returns only on the next rebuild.
-                        AddConnectionItem(connectionNode);
+                        // ordering returns only on the next rebuild. The item is tagged with the
+                        // copy in the connections document, so removing it takes it out there.
+                        AddConnectionItem(Util.AddConnection(_connectionsXML, connectionNode));
                     }
                 }
                 // Raised whenever the dialog returns OK, even when every chosen connection was
