@@ -111,7 +111,8 @@ namespace ApplicationConfigurationManager
 
         private static string FromProgramFolder(string setting)
         {
-            return new Uri(new Uri(AppDomain.CurrentDomain.BaseDirectory), ConfigurationManager.AppSettings[setting]).ToString();
+            Uri programFolder = new Uri(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar);
+            return new Uri(programFolder, ConfigurationManager.AppSettings[setting]).ToString();
         }
 
         /// <summary>The host application's registry file, from the ExplorerRegistryXML setting.</summary>
@@ -120,10 +121,17 @@ namespace ApplicationConfigurationManager
             return new Uri(FromProgramFolder("ExplorerRegistryXML")).LocalPath;
         }
 
-        /// <summary>Opens the topic at the HelpBaseAddress setting with the system's handler.</summary>
+        /// <summary>
+        /// Opens the topic at the HelpBaseAddress setting with the system's handler (xdg-open on
+        /// Unix, where Mono does not hand addresses to it).
+        /// </summary>
         public static void ShowHelp(string topic)
         {
-            Process.Start(FromProgramFolder("HelpBaseAddress") + topic);
+            string address = FromProgramFolder("HelpBaseAddress") + topic;
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start("xdg-open", address);
+            else
+                Process.Start(address);
         }
 
         /// <summary>
