@@ -33,7 +33,7 @@ namespace ApplicationConfigurationManager
         }
 
         private AddinPropertiesForm(string reference, XmlNode button, string path, bool extensions)
-            : base(extensions ? "Add Extensions" : "Button Properties", extensions ? 240 : 300)
+            : base(extensions ? "Add Extensions" : "Button Properties", 300)
         {
             _path = path;
             _extensions = extensions;
