@@ -456,7 +456,15 @@ namespace Tests
         [Fact]
         public void DraggingReordersACustomTabsChildren()
         {
-            Open("<E3Config><Customizations><addTab caption='Mine'><e3Group e3GroupID='G_Find'/><e3Group e3GroupID='G_Share'/><group caption='G1'/></addTab></Customizations><Resources><ResourceCenter/><Basemaps/></Resources></E3Config>");
+            Open("<E3Config><Customizations><addTab caption='Mine'><e3Group e3GroupID='G_Find'/><e3Group e3GroupID='G_Share'/></addTab></Customizations><Resources><ResourceCenter/><Basemaps/></Resources></E3Config>");
+            // A group made in this session is dragged, as well as one read from the file.
+            Select("Tabs", "Mine");
+            Answer<GroupPropertiesForm>(f =>
+            {
+                All<TextBox>(f).Single().Text = "G1";
+                Ok(f);
+            });
+            Link("New group");
             TreeNode dragged = Node("Tabs", "Mine", "G1");
             TreeNode target = Node("Tabs", "Mine", "Find");
             Tree.SelectedNode = dragged;

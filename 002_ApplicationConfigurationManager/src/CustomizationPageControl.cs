@@ -928,7 +928,7 @@ namespace ApplicationConfigurationManager
             if (insertWithIdRef != null && insertWithIdRef != "")
                 insertWithTreeNode = FindNodeWithTag(tabTreeNode.Nodes, GetNode(insertWithIdRef));
 
-            TreeNode groupTreeNode = new TreeNode(customizeNode.Attributes["caption"].Value) { ImageIndex = Util.GetImage(customizeNode), SelectedImageIndex = Util.GetImage(customizeNode), Tag = new TreeNodeItemTag() { ItemNode = customizeNode, ItemType = ApplicationItemType.CustomGroupOnStandardTab } };
+            TreeNode groupTreeNode = new TreeNode(customizeNode.Attributes["caption"].Value) { ImageIndex = Util.GetImage(customizeNode), SelectedImageIndex = Util.GetImage(customizeNode), Tag = new TreeNodeItemTag() { ItemNode = customizeNode, ItemType = ti.ItemType == ApplicationItemType.CustomTab ? ApplicationItemType.CustomGroupOnCustomTab : ApplicationItemType.CustomGroupOnStandardTab } };
             groupTreeNode.Nodes.Add("Dummy", "Dummy");
             if (insertWithTreeNode != null)
                 tabTreeNode.Nodes.Insert(insertWithTreeNode.Index, groupTreeNode);
