@@ -426,6 +426,17 @@ namespace Tests
         }
 
         [Fact]
+        public void EntriesTheRegistryOrTheAddinsDoNotKnowAreLeftOut()
+        {
+            Open("<E3Config><Customizations><removeTab e3TabID='T_Gone'/><removeControl e3ContainerID='G_Navigate' e3ControlID='C_Gone'/>" +
+                "<addGroup caption='Lost' e3TabID='T_Gone'/><addExtension reference='missing.zip' addInID='extA'/><addExtension reference='tools.zip' addInID='extGone'/>" +
+                "</Customizations><Resources><ResourceCenter/><Basemaps/></Resources></E3Config>");
+            Assert.All(Node("Tabs").Nodes.Cast<TreeNode>(), n => Assert.False(Gray(n)));
+            Assert.Equal(new[] { "Zoom In", "Zoom Out", "Measure Distance" }, Children("Tabs", "Home", "Navigate"));
+            Assert.Empty(Children("Extensions"));
+        }
+
+        [Fact]
         public void ACustomTabIsDeleted()
         {
             Open(Customized);

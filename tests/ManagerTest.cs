@@ -32,6 +32,8 @@ namespace Tests
 
         public void Dispose()
         {
+            // Answers left waiting by a failed test must not answer the next test's dialogs.
+            _answers.ForEach(t => t.Dispose());
             if (Window != null && !Window.IsDisposed)
                 Window.Close();
             Directory.Delete(Dir, true);
@@ -94,6 +96,7 @@ namespace Tests
         protected void Answer(Func<Form, bool> match, Action<Form> answer)
         {
             Timer timer = new Timer { Interval = 50 };
+            _answers.Add(timer);
             timer.Tick += delegate
             {
                 Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && match(f));
@@ -114,6 +117,7 @@ namespace Tests
         }
 
         private Exception _answerFailure;
+        private readonly List<Timer> _answers = new List<Timer>();
 
         protected void Rethrow()
         {
