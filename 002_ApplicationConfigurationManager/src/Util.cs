@@ -100,7 +100,7 @@ namespace ApplicationConfigurationManager
         /// </summary>
         public static string GetCustomButtonAttribute(string path, string reference, string addInID, string attribute)
         {
-            XmlDocument addins = reference == null ? null : GetAddins(path, reference);
+            XmlDocument addins = GetAddins(path, reference);
             if (addins == null)
                 return null;
             foreach (XmlNode addin in addins.SelectNodes("//button | //extension"))
