@@ -58,6 +58,12 @@ namespace Tests
             Tree.SelectedNode = Node(path);
         }
 
+        /// <summary>Selects the node at the path without expanding it, as a click on a collapsed node does.</summary>
+        private void SelectCollapsed(params string[] path)
+        {
+            Tree.SelectedNode = Node(path.Take(path.Length - 1).ToArray()).Nodes.Cast<TreeNode>().Single(n => n.Text == path.Last());
+        }
+
         private LinkLabel[] Links()
         {
             return Named<TableLayoutPanel>(Customization, "tableLayoutPanel1").Controls.Cast<Control>().Select(c => All<LinkLabel>(c).Single()).ToArray();
@@ -308,7 +314,7 @@ namespace Tests
         public void ExistingGroupsAreAddedToACustomTab()
         {
             Open(CustomTab);
-            Select("Tabs", "Mine");
+            SelectCollapsed("Tabs", "Mine");
             Answer<SelectExplorerGroupForm>(f =>
             {
                 Pick(All<ListBox>(f).Single(), "Find (Home)", "Share (Share)");
@@ -329,6 +335,7 @@ namespace Tests
                 Assert.Equal("tools.zip", All<ComboBox>(f)[0].Text);
                 Pick(All<ListBox>(f).Single(), "Button A");
                 Choose(All<ComboBox>(f)[1], "large");
+                All<CheckBox>(f).Single().Checked = true;
                 Ok(f);
             });
             Link("New button");
@@ -339,8 +346,8 @@ namespace Tests
             {
                 Assert.Equal("Button A", All<ListBox>(f).Single().SelectedItem.ToString());
                 Assert.Equal("large", All<ComboBox>(f)[1].Text);
+                Assert.True(All<CheckBox>(f).Single().Checked);
                 Pick(All<ListBox>(f).Single(), "Button B");
-                All<CheckBox>(f).Single().Checked = true;
                 Ok(f);
             });
             Link("Properties");
@@ -372,7 +379,7 @@ namespace Tests
         public void ExistingControlsAreAddedToACustomGroupThenProperties()
         {
             Open(CustomTab);
-            Select("Tabs", "Mine", "G1");
+            SelectCollapsed("Tabs", "Mine", "G1");
             Answer<SelectExplorerControlForm>(f =>
             {
                 Pick(All<ListBox>(f).Single(), "Print", "Search");

@@ -128,7 +128,9 @@ namespace Tests
             AnswerMessage("Yes");
             Click("btnAddBasemap");
             Assert.Equal("new city", File.ReadAllText(Path.Combine(Dir, "basemaps", "city.nmf")));
-            Assert.Equal(new[] { "city.nmf", "roads.nmf", "park.nmf", "city.nmf" }, Saved().SelectNodes("//Basemaps/addBasemap/@file").Cast<XmlNode>().Select(a => a.Value));
+            XmlDocument saved = Saved();
+            Assert.Equal(new[] { "city.nmf", "roads.nmf", "park.nmf" }, saved.SelectNodes("//Basemaps/addBasemap/@file").Cast<XmlNode>().Select(a => a.Value));
+            Assert.Equal("City", saved.SelectSingleNode("//addBasemap[@file='city.nmf']/@category").Value);
         }
 
         [Fact]
@@ -153,7 +155,11 @@ namespace Tests
         {
             OpenResources();
             Raise(Get<ListView>("listViewBasemaps"), "OnAfterLabelEdit", new LabelEditEventArgs(1, "Roads"));
-            Assert.Equal("Roads", Saved().SelectSingleNode("//addBasemap[@file='roads.nmf']/@category").Value);
+            // A cancelled or unchanged edit comes without a label and keeps the category.
+            Raise(Get<ListView>("listViewBasemaps"), "OnAfterLabelEdit", new LabelEditEventArgs(0));
+            XmlDocument saved = Saved();
+            Assert.Equal("Roads", saved.SelectSingleNode("//addBasemap[@file='roads.nmf']/@category").Value);
+            Assert.Equal("City", saved.SelectSingleNode("//addBasemap[@file='city.nmf']/@category").Value);
         }
 
         [Fact]

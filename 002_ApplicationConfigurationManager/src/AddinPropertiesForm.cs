@@ -33,7 +33,7 @@ namespace ApplicationConfigurationManager
         }
 
         private AddinPropertiesForm(string reference, XmlNode button, string path, bool extensions)
-            : base(extensions ? "Add Extensions" : "Button Properties", 300)
+            : base(extensions ? "Add Extensions" : "Button Properties", 310)
         {
             _path = path;
             _extensions = extensions;

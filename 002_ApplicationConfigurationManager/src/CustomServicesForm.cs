@@ -13,7 +13,7 @@ namespace ApplicationConfigurationManager
         private readonly TextBox _routeServiceUrl;
 
         public CustomServicesForm()
-            : base("Custom Services", 200)
+            : base("Custom Services", 230)
         {
             _placeFinder = AddRow("", new CheckBox { Text = "Use a custom place finder" });
             _placeFinderUrl = AddRow("Address:", new TextBox());

@@ -1174,6 +1174,8 @@ namespace ApplicationConfigurationManager
             SelectExplorerGroupForm dlg = new SelectExplorerGroupForm(GetNodesByType("group"), _standardTabGroupsDictionary, _standardItemsDictionary);
             if (dlg.ShowDialog() == DialogResult.OK)
             {
+                // Expanded first, as for new buttons, so that the rebuild does not drop the new nodes.
+                treeView1.SelectedNode.Expand();
                 TreeNodeItemTag ti = treeView1.SelectedNode.Tag as TreeNodeItemTag;
                 XmlNode parentNode = ti.ItemNode;
                 TreeNode newTreeNode = null;
@@ -1314,6 +1316,8 @@ namespace ApplicationConfigurationManager
             SelectExplorerControlForm dlg = new SelectExplorerControlForm(_standardItemsDictionary, null);
             if (dlg.ShowDialog() == DialogResult.OK)
             {
+                // Expanded first, as for new buttons, so that the rebuild does not drop the new nodes.
+                treeView1.SelectedNode.Expand();
                 TreeNodeItemTag ti = treeView1.SelectedNode.Tag as TreeNodeItemTag;
                 XmlNode parentNode = ti.ItemNode;
                 TreeNode newTreeNode = null;
@@ -1356,6 +1360,7 @@ namespace ApplicationConfigurationManager
                     Util.CreateAttribute(newConfigButton, "reference", dlg.Reference);
                     Util.CreateAttribute(newConfigButton, "size", dlg.ButtonSize);
                     Util.CreateAttribute(newConfigButton, "addInID", addinId);
+                    Util.SetAttributeValue(newConfigButton, "separator", dlg.ButtonSeparator);
                     parentNode.AppendChild(newConfigButton);
                     newTreeNode = AddCustomButton(newConfigButton, node);
                     treeView1.SelectedNode = newTreeNode;

@@ -561,9 +561,11 @@ namespace ApplicationConfigurationManager
                     }
 
                     // The file is copied, then any matching .png beside it, and only then is an
-                    // addBasemap element with the file name appended.
+                    // addBasemap element with the file name appended, unless one already names it.
                     Util.CopyFile(physicalFile, Path.Combine(this._path, "basemaps") + "/" + physicalFile.Name);
                     CopyBasemapImage(physicalFile);
+                    if (FindBasemap(physicalFile.Name) != null)
+                        continue;
 
                     XmlNode newBaseMapNode = this._configurationDocument.CreateNode(XmlNodeType.Element, "addBasemap", "");
                     Util.CreateAttribute(newBaseMapNode, "file", physicalFile.Name);
@@ -830,6 +832,8 @@ namespace ApplicationConfigurationManager
         /// </summary>
         private void listViewBasemaps_AfterLabelEdit(object sender, LabelEditEventArgs e)
         {
+            if (e.Label == null)
+                return;
             ListViewItem item = listViewBasemaps.Items[e.Item];
             string fileName = item.SubItems[1].Text;
             XmlNode basemapNode = FindBasemap(fileName);

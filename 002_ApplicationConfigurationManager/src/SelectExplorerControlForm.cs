@@ -17,7 +17,7 @@ namespace ApplicationConfigurationManager
         private readonly CheckBox _separator;
 
         public SelectExplorerControlForm(Dictionary<string, XmlNode> items, XmlNode e3Control)
-            : base("Add Existing Controls", 300)
+            : base("Add Existing Controls", 325)
         {
             _controls = AddList("Controls:", 200);
             foreach (XmlNode item in items.Values.Where(i => ControlElements.Contains(i.Name) && Util.GetAttributeValue(i, "contextMenu") != "true"))
