@@ -260,6 +260,21 @@ namespace Tests
         }
 
         [Fact]
+        public void AGroupOnTwoTabsIsFoundOnItsOwnTab()
+        {
+            // Navigate stands on Home and on Share.
+            Open("<E3Config><Customizations><addGroup caption='Later' e3TabID='T_Share' insertWith='G_Navigate'/></Customizations><Resources><ResourceCenter/><Basemaps/></Resources></E3Config>");
+            Assert.Equal(new[] { "Share", "Later", "Navigate" }, Children("Tabs", "Share"));
+            Select("Tabs", "Home", "Navigate");
+            Link("Remove");
+            Select("Tabs", "Share", "Navigate");
+            Link("Remove");
+            Link("Include");
+            Assert.True(Gray(Node("Tabs", "Home", "Navigate")));
+            Assert.Equal(new[] { "T_Home" }, Saved().SelectNodes("//removeGroup/@e3TabID").Cast<XmlNode>().Select(a => a.Value));
+        }
+
+        [Fact]
         public void RemovedControlNamesItsContainer()
         {
             Open();
@@ -460,15 +475,16 @@ namespace Tests
             Select("Extensions");
             Answer<AddinPropertiesForm>(f =>
             {
-                Assert.Equal(new[] { "Extension A" }, All<ListBox>(f).Single().Items.Cast<object>().Select(i => i.ToString()));
-                Pick(All<ListBox>(f).Single(), "Extension A");
+                Assert.Equal(new[] { "Extension A", "" }, All<ListBox>(f).Single().Items.Cast<object>().Select(i => i.ToString()));
+                // An add-in without a caption is written but, as on open, left out of the tree.
+                Pick(All<ListBox>(f).Single(), "Extension A", "");
                 Ok(f);
             });
             Link("New extension");
             Assert.Equal(new[] { "Extension A" }, Children("Extensions"));
             XmlNode extension = Saved().SelectSingleNode("//addExtension");
             Assert.Equal("tools.zip", extension.Attributes["reference"].Value);
-            Assert.Equal("extA", extension.Attributes["addInID"].Value);
+            Assert.Equal(new[] { "extA", "extB" }, Saved().SelectNodes("//addExtension/@addInID").Cast<XmlNode>().Select(a => a.Value));
         }
 
         [Fact]

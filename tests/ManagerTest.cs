@@ -26,7 +26,7 @@ namespace Tests
             string addin = Path.Combine(Dir, "addin-source");
             Directory.CreateDirectory(addin);
             Directory.CreateDirectory(Path.Combine(Dir, "addins"));
-            File.WriteAllText(Path.Combine(addin, "AddIns.xml"), "<AddIns><button id='btnA' caption='Button A'/><button id='btnB' caption='Button B'/><extension id='extA' caption='Extension A'/></AddIns>");
+            File.WriteAllText(Path.Combine(addin, "AddIns.xml"), "<AddIns><button id='btnA' caption='Button A'/><button id='btnB' caption='Button B'/><extension id='extA' caption='Extension A'/><extension id='extB'/></AddIns>");
             ESRI.ArcGIS.Utilities.Compression.ZipArchive.Zip(Path.Combine(Dir, "addins", "tools.zip"), addin, true);
         }
 

@@ -748,7 +748,7 @@ namespace ApplicationConfigurationManager
                             // example, insertWith at index 2 puts the new group at 2 and moves the
                             // named group to 3.
                             if (node.Attributes["insertWith"] != null && node.Attributes["insertWith"].Value != "")
-                                insertWithTreeNode = FindNodeWithTag(_rootTabsNode.Nodes, GetNode(node.Attributes["insertWith"].Value));
+                                insertWithTreeNode = FindNodeWithTag(tabTreeNode.Nodes, GetNode(node.Attributes["insertWith"].Value));
 
                             // Skips groups already in the tree, so replays add no duplicates.
                             if (FindNodeWithTag(tabTreeNode.Nodes, node) == null)
@@ -950,7 +950,11 @@ namespace ApplicationConfigurationManager
                 return tabGroups;
 
             foreach (XmlNode node in tabNode)
+            {
+                if (node.Name == "#comment")
+                    continue;
                 tabGroups.Add(node.Attributes["refID"].Value, _standardItemsDictionary[node.Attributes["refID"].Value]);
+            }
             return tabGroups;
         }
         #endregion
@@ -1074,6 +1078,9 @@ namespace ApplicationConfigurationManager
                     Util.CreateAttribute(newConfigTab, "addInID", addinId);
                     _customizationNode.AppendChild(newConfigTab);
                     TreeNode newTreeNode = AddCustomExtension(newConfigTab);
+                    // An add-in without a caption is written but, as on open, left out of the tree.
+                    if (newTreeNode == null)
+                        continue;
                     treeView1.SelectedNode = newTreeNode;
                     newTreeNode.EnsureVisible();
                 }
@@ -1253,7 +1260,8 @@ namespace ApplicationConfigurationManager
 
         /// <summary>
         /// Undoes one hide by deleting its remove entry. Tabs match on e3TabID, groups on
-        /// e3GroupID, and controls on e3ControlID plus the parent tree item's id as e3ContainerID.
+        /// e3GroupID plus the parent tab's id as e3TabID, and controls on e3ControlID plus the
+        /// parent tree item's id as e3ContainerID.
         /// If nothing matches, neither the tree nor the document changes.
         /// </summary>
         private void _includeTabLinkLabel_Click(object sender, EventArgs e)
@@ -1284,7 +1292,8 @@ namespace ApplicationConfigurationManager
                     if (customNode.Name != "removeGroup")
                         continue;
                     string customeNodeId = Util.GetAttributeValue(customNode, "e3GroupID");
-                    if (customeNodeId != null && customeNodeId == id && node2Delete == null)
+                    string tabCustomNodeId = Util.GetAttributeValue(customNode, "e3TabID");
+                    if (customeNodeId != null && customeNodeId == id && node2Delete == null && tabCustomNodeId == Util.GetAttributeValue((selectedNode.Parent.Tag as TreeNodeItemTag).ItemNode, "id"))
                         node2Delete = customNode;
                     continue;
                 }

@@ -412,8 +412,8 @@ namespace ApplicationConfigurationManager
             this._path = path;
 
             this._resourceCenterNode = this._configurationDocument.SelectSingleNode("E3Config/Resources/ResourceCenter");
-            // When ResourceCenter or Basemaps is missing, the constructor stops early. The lists
-            // stay empty and the later node fields stay unset.
+            // When ResourceCenter is missing, the constructor stops early. The lists stay empty
+            // and the later node fields stay unset.
             if (this._resourceCenterNode == null)
             {
                 return;
@@ -439,7 +439,8 @@ namespace ApplicationConfigurationManager
             this._basemapsNode = this._configurationDocument.SelectSingleNode("E3Config/Resources/Basemaps");
             if (this._basemapsNode == null)
             {
-                return;
+                // A file without a Basemaps node gains an empty one, as for EmailContent below.
+                this._basemapsNode = this._configurationDocument.SelectSingleNode("E3Config/Resources").AppendChild(this._configurationDocument.CreateElement("Basemaps"));
             }
 
             // Convert.ToBoolean accepts "true" or "false" in any case and throws FormatException
@@ -577,6 +578,7 @@ namespace ApplicationConfigurationManager
                 this.UpdateBasemapsList();
                 SetDocumentDirty();
             }
+            openFileDialog.Dispose();
         }
 
         private void btnRemoveBasemap_Click(object sender, EventArgs e)
@@ -610,10 +612,10 @@ namespace ApplicationConfigurationManager
                 // sits beside it and is removed too.
                 physicalFile.Delete();
                 DeleteBasemapImage(physicalFile);
-            }
 
-            this.UpdateBasemapsList();
-            SetDocumentDirty();
+                this.UpdateBasemapsList();
+                SetDocumentDirty();
+            }
         }
         #endregion
 
@@ -763,6 +765,7 @@ namespace ApplicationConfigurationManager
                 // already listed.
                 SetDocumentDirty();
             }
+            form.Dispose();
         }
 
         private void btnRemoveConnection_Click(object sender, EventArgs e)
@@ -814,6 +817,7 @@ namespace ApplicationConfigurationManager
                 _emailNode.InnerText = form.EmailContent;
                 SetDocumentDirty();
             }
+            form.Dispose();
         }
 
         private void listViewBasemaps_SelectedIndexChanged(object sender, EventArgs e)
@@ -929,6 +933,7 @@ namespace ApplicationConfigurationManager
                 Util.SetAttributeValue(_routeServiceNode, "url", form.RouteServiceUrl);
                 SetDocumentDirty();
             }
+            form.Dispose();
         }
 
         private void ResourcesPageControl_Resize(object sender, EventArgs e)
