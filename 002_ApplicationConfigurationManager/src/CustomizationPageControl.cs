@@ -209,7 +209,6 @@ namespace ApplicationConfigurationManager
                 e.Node.Nodes.Clear();
 
                 TreeNodeItemTag ti = e.Node.Tag as TreeNodeItemTag;
-                XmlNode parentNode = ti.ItemNode;
 
                 switch (ti.ItemType)
                 {
@@ -863,9 +862,6 @@ namespace ApplicationConfigurationManager
 
         private TreeNode AddExplorerGroup(XmlNode customizeNode, TreeNode tabTreeNode)
         {
-            TreeNodeItemTag ti = tabTreeNode.Tag as TreeNodeItemTag;
-            XmlNode parentNode = ti.ItemNode;
-
             string groupIdRef = Util.GetAttributeValue(customizeNode, "e3GroupID");
             if (groupIdRef == null)
                 return null;
@@ -881,9 +877,6 @@ namespace ApplicationConfigurationManager
 
         private TreeNode AddExplorerButton(XmlNode customizeNode, TreeNode groupTreeNode)
         {
-            TreeNodeItemTag ti = groupTreeNode.Tag as TreeNodeItemTag;
-            XmlNode parentNode = ti.ItemNode;
-
             string controlIdRef = Util.GetAttributeValue(customizeNode, "e3ControlID");
             if (controlIdRef == null)
                 return null;
@@ -898,10 +891,6 @@ namespace ApplicationConfigurationManager
 
         private TreeNode AddCustomButton(XmlNode customizeNode, TreeNode groupTreeNode)
         {
-            TreeNodeItemTag ti = groupTreeNode.Tag as TreeNodeItemTag;
-            XmlNode parentNode = ti.ItemNode;
-
-            string caption = Util.GetAttributeValue(parentNode, "caption");
             string addinId = Util.GetAttributeValue(customizeNode, "addInID");
             string archive = Util.GetAttributeValue(customizeNode, "reference");
             if (addinId == null || archive == null)
@@ -917,11 +906,6 @@ namespace ApplicationConfigurationManager
         private TreeNode AddCustomGroup(XmlNode customizeNode, TreeNode tabTreeNode)
         {
             TreeNodeItemTag ti = tabTreeNode.Tag as TreeNodeItemTag;
-            XmlNode parentNode = ti.ItemNode;
-
-            string parentId = Util.GetAttributeValue(parentNode, "id");
-            string parentCaption = Util.GetAttributeValue(parentNode, "caption");
-            string groupCaption = Util.GetAttributeValue(customizeNode, "caption");
 
             TreeNode insertWithTreeNode = null;
             string insertWithIdRef = Util.GetAttributeValue(customizeNode, "insertWith");
@@ -1408,10 +1392,9 @@ namespace ApplicationConfigurationManager
                 }
                 else
                 {
-                    XmlNode tabGroup = ti.ItemNode;
                     XmlNode newStandardGroup = _configurationDocument.CreateNode(XmlNodeType.Element, "group", "");
                     Util.CreateAttribute(newStandardGroup, "caption", dlg.Caption);
-                    tabGroup.AppendChild(newStandardGroup);
+                    tabNode.AppendChild(newStandardGroup);
                     TreeNode newTreeNode = AddCustomGroup(newStandardGroup, treeView1.SelectedNode);
                     treeView1.SelectedNode = newTreeNode;
                     newTreeNode.EnsureVisible();
@@ -1709,7 +1692,7 @@ namespace ApplicationConfigurationManager
         {
             // e.X and e.Y are screen coordinates, so they are converted before hit testing.
             Point pt = treeView1.PointToClient(new Point(e.X, e.Y));
-            TreeNode overNode = (TreeNode)treeView1.GetNodeAt(pt);
+            TreeNode overNode = treeView1.GetNodeAt(pt);
             if (_dragNode == null) return;
             e.Effect = DragDropEffects.Move;
 
@@ -1732,7 +1715,7 @@ namespace ApplicationConfigurationManager
             treeView1.SelectedNode = _dragNode;
 
             // Make sure the parent of the drop node and the new neighbors are visible
-            TreeNode neighborNode = _dragNode.PrevVisibleNode;;
+            TreeNode neighborNode = _dragNode.PrevVisibleNode;
             if (neighborNode != null) neighborNode.EnsureVisible();
 
             neighborNode = _dragNode.NextVisibleNode;
