@@ -47,7 +47,7 @@ namespace ApplicationConfigurationManager
         private LinkButton _removeControlLinkLabel;
         private LinkButton _newGroupLinkLabel;
         private LinkButton _newButtonLinkLabel;
-        private LinkButton _addContolLinkLabel;
+        private LinkButton _addControlLinkLabel;
         private LinkButton _addGroupLinkLabel;
         private LinkButton _includeTabLinkLabel;
         private LinkButton _includeGroupLinkLabel;
@@ -453,7 +453,7 @@ namespace ApplicationConfigurationManager
                 case ApplicationItemType.CustomGroupOnCustomTab:
                     tableLayoutPanel1.Controls.Add(_deleteLinkLabel);
                     tableLayoutPanel1.Controls.Add(_newButtonLinkLabel);
-                    tableLayoutPanel1.Controls.Add(_addContolLinkLabel);
+                    tableLayoutPanel1.Controls.Add(_addControlLinkLabel);
                     tableLayoutPanel1.Controls.Add(_groupPropertiesLinkLabel);
                     break;
                 case ApplicationItemType.StandardGroupOnCustomTab:
@@ -468,7 +468,7 @@ namespace ApplicationConfigurationManager
                 case ApplicationItemType.CustomGroupOnStandardTab:
                     tableLayoutPanel1.Controls.Add(_deleteLinkLabel);
                     tableLayoutPanel1.Controls.Add(_newButtonLinkLabel);
-                    tableLayoutPanel1.Controls.Add(_addContolLinkLabel);
+                    tableLayoutPanel1.Controls.Add(_addControlLinkLabel);
                     tableLayoutPanel1.Controls.Add(_groupPropertiesLinkLabel);
                     break;
                 case ApplicationItemType.CustomExtension:
@@ -708,8 +708,8 @@ namespace ApplicationConfigurationManager
                             TreeNode tabTreeNode = FindNodeWithTag(treeView1.Nodes, tabReference);
                             // The group is looked up only under its own tab, so the same registry
                             // group on another tab stays visible.
-                            TreeNode groupTreeTode = FindNodeWithTag(tabTreeNode.Nodes, groupReference);
-                            ShowRemoved(groupTreeTode);
+                            TreeNode groupTreeNode = FindNodeWithTag(tabTreeNode.Nodes, groupReference);
+                            ShowRemoved(groupTreeNode);
                             break;
                         }
                     case "removeControl":
@@ -814,7 +814,7 @@ namespace ApplicationConfigurationManager
 
         private TreeNode AddCustomExtension(XmlNode customizeNode)
         {
-            //Get the configutaion addin
+            //Get the configuration addin
             string addinId = Util.GetAttributeValue(customizeNode, "addInID");
             string archive = Util.GetAttributeValue(customizeNode, "reference");
 
@@ -834,7 +834,7 @@ namespace ApplicationConfigurationManager
 
         private TreeNode AddCustomTab(XmlNode customizeNode)
         {
-            //Get the configutaion tab
+            //Get the configuration tab
             string caption = Util.GetAttributeValue(customizeNode, "caption");
             string conditionIdRef = Util.GetAttributeValue(customizeNode, "condition");
             if (caption == null)
@@ -988,8 +988,8 @@ namespace ApplicationConfigurationManager
             _newButtonLinkLabel = new LinkButton(Properties.Resources.AddCustomButton, imageList1.Images[20]);
             _newButtonLinkLabel.LinkClick += new EventHandler(_newButtonLinkLabel_Click);
 
-            _addContolLinkLabel = new LinkButton(Properties.Resources.ExistingControl, imageList1.Images[0]);
-            _addContolLinkLabel.LinkClick += new EventHandler(_addContolLinkLabel_Click);
+            _addControlLinkLabel = new LinkButton(Properties.Resources.ExistingControl, imageList1.Images[0]);
+            _addControlLinkLabel.LinkClick += new EventHandler(_addControlLinkLabel_Click);
 
             _addGroupLinkLabel = new LinkButton(Properties.Resources.ExistingGroup, imageList1.Images[5]);
             _addGroupLinkLabel.LinkClick += new EventHandler(_addGroupLinkLabel_LinkClick);
@@ -1057,11 +1057,11 @@ namespace ApplicationConfigurationManager
                 {
                     // One addExtension element is created per selected add-in, all sharing the
                     // dialog's reference.
-                    XmlNode newConfigTab = _configurationDocument.CreateNode(XmlNodeType.Element, "addExtension", "");
-                    Util.CreateAttribute(newConfigTab, "reference", dlg.Reference);
-                    Util.CreateAttribute(newConfigTab, "addInID", addinId);
-                    _customizationNode.AppendChild(newConfigTab);
-                    TreeNode newTreeNode = AddCustomExtension(newConfigTab);
+                    XmlNode newConfigExtension = _configurationDocument.CreateNode(XmlNodeType.Element, "addExtension", "");
+                    Util.CreateAttribute(newConfigExtension, "reference", dlg.Reference);
+                    Util.CreateAttribute(newConfigExtension, "addInID", addinId);
+                    _customizationNode.AppendChild(newConfigExtension);
+                    TreeNode newTreeNode = AddCustomExtension(newConfigExtension);
                     // An add-in without a caption is written but, as on open, left out of the tree.
                     if (newTreeNode == null)
                         continue;
@@ -1259,26 +1259,26 @@ namespace ApplicationConfigurationManager
             if (id == null)
                 return;
 
-            XmlNode node2Delete = null;
+            XmlNode nodeToDelete = null;
             foreach (XmlNode customNode in _customizationNode)
             {
                 if (node.Name == "tab")
                 {
                     if (customNode.Name != "removeTab")
                         continue;
-                    string customeNodeId = Util.GetAttributeValue(customNode, "e3TabID");
-                    if (customeNodeId != null && customeNodeId == id)
-                        node2Delete = customNode;
+                    string customNodeId = Util.GetAttributeValue(customNode, "e3TabID");
+                    if (customNodeId != null && customNodeId == id)
+                        nodeToDelete = customNode;
                     continue;
                 }
                 if (node.Name == "group")
                 {
                     if (customNode.Name != "removeGroup")
                         continue;
-                    string customeNodeId = Util.GetAttributeValue(customNode, "e3GroupID");
+                    string customNodeId = Util.GetAttributeValue(customNode, "e3GroupID");
                     string tabCustomNodeId = Util.GetAttributeValue(customNode, "e3TabID");
-                    if (customeNodeId != null && customeNodeId == id && node2Delete == null && tabCustomNodeId == Util.GetAttributeValue((selectedNode.Parent.Tag as TreeNodeItemTag).ItemNode, "id"))
-                        node2Delete = customNode;
+                    if (customNodeId != null && customNodeId == id && nodeToDelete == null && tabCustomNodeId == Util.GetAttributeValue((selectedNode.Parent.Tag as TreeNodeItemTag).ItemNode, "id"))
+                        nodeToDelete = customNode;
                     continue;
                 }
                 if (customNode.Name != "removeControl")
@@ -1291,20 +1291,20 @@ namespace ApplicationConfigurationManager
                     TreeNodeItemTag tip = selectedNode.Parent.Tag as TreeNodeItemTag;
                     containerNodeId = Util.GetAttributeValue(tip.ItemNode, "id");
                 }
-                if (controlCustomNodeId != null && containerCustomNodeId != null && node2Delete == null && controlCustomNodeId == id && containerNodeId == containerCustomNodeId)
-                    node2Delete = customNode;
+                if (controlCustomNodeId != null && containerCustomNodeId != null && nodeToDelete == null && controlCustomNodeId == id && containerNodeId == containerCustomNodeId)
+                    nodeToDelete = customNode;
             }
 
-            if (node2Delete != null)
+            if (nodeToDelete != null)
             {
-                _customizationNode.RemoveChild(node2Delete);
+                _customizationNode.RemoveChild(nodeToDelete);
                 ShowUnRemoved(selectedNode);
                 treeView1_AfterSelect(null, null);
                 SetDocumentDirty();
             }
         }
 
-        private void _addContolLinkLabel_Click(object sender, EventArgs e)
+        private void _addControlLinkLabel_Click(object sender, EventArgs e)
         {
             SelectExplorerControlForm dlg = new SelectExplorerControlForm(_standardItemsDictionary, null);
             if (dlg.ShowDialog() == DialogResult.OK)
@@ -1315,10 +1315,10 @@ namespace ApplicationConfigurationManager
                 XmlNode parentNode = ti.ItemNode;
                 TreeNode newTreeNode = null;
 
-                foreach (string groupId in dlg.ExplorerControlIDs)
+                foreach (string controlId in dlg.ExplorerControlIDs)
                 {
                     XmlNode newConfigControl = _configurationDocument.CreateNode(XmlNodeType.Element, "e3Control", "");
-                    Util.CreateAttribute(newConfigControl, "e3ControlID", groupId);
+                    Util.CreateAttribute(newConfigControl, "e3ControlID", controlId);
                     Util.CreateAttribute(newConfigControl, "size", dlg.ButtonSize);
                     Util.SetAttributeValue(newConfigControl, "separator", dlg.ButtonSeparator);
 
@@ -1392,10 +1392,10 @@ namespace ApplicationConfigurationManager
                 }
                 else
                 {
-                    XmlNode newStandardGroup = _configurationDocument.CreateNode(XmlNodeType.Element, "group", "");
-                    Util.CreateAttribute(newStandardGroup, "caption", dlg.Caption);
-                    tabNode.AppendChild(newStandardGroup);
-                    TreeNode newTreeNode = AddCustomGroup(newStandardGroup, treeView1.SelectedNode);
+                    XmlNode newCustomGroup = _configurationDocument.CreateNode(XmlNodeType.Element, "group", "");
+                    Util.CreateAttribute(newCustomGroup, "caption", dlg.Caption);
+                    tabNode.AppendChild(newCustomGroup);
+                    TreeNode newTreeNode = AddCustomGroup(newCustomGroup, treeView1.SelectedNode);
                     treeView1.SelectedNode = newTreeNode;
                     newTreeNode.EnsureVisible();
                 }
@@ -1522,20 +1522,20 @@ namespace ApplicationConfigurationManager
                 Util.SetAttributeValue(node, "caption", dlg.Caption);
                 // True whenever insertWith is set or cleared, meaning the tree position may have
                 // changed. The node is then moved before the named group, or to the end.
-                bool previouslyInseredWithSet = false;
+                bool reordered = false;
                 if (dlg.InsertWith != null)
                 {
-                    previouslyInseredWithSet = true;
+                    reordered = true;
                     Util.SetAttributeValue(node, "insertWith", dlg.InsertWith.Attributes["id"].Value);
                 }
                 else if (node.Attributes["insertWith"] != null)
                 {
-                    previouslyInseredWithSet = true;
+                    reordered = true;
                     Util.DeleteAttribute(node, "insertWith");
                 }
 
                 selectedNode.Text = dlg.Caption;
-                if (previouslyInseredWithSet)
+                if (reordered)
                 {
                     TreeNode parentNode = selectedNode.Parent;
                     parentNode.Nodes.Remove(selectedNode);
@@ -1620,23 +1620,23 @@ namespace ApplicationConfigurationManager
 
         private void treeView1_DragDrop(object sender, DragEventArgs e)
         {
-            TreeNodeItemTag tingparent = _dragParent.Tag as TreeNodeItemTag;
-            TreeNodeItemTag tingdragnode = _dragNode.Tag as TreeNodeItemTag;
-            XmlNode xmlTingParent = tingparent.ItemNode;
+            TreeNodeItemTag parentTag = _dragParent.Tag as TreeNodeItemTag;
+            TreeNodeItemTag dragNodeTag = _dragNode.Tag as TreeNodeItemTag;
+            XmlNode xmlParent = parentTag.ItemNode;
             XmlNode nodeToChange = null;
             // Custom items are their own configuration elements. Standard items on custom
             // containers are registry nodes, so the e3Control or e3Group element that refers to
             // them is looked up in the parent by id.
-            switch (tingdragnode.ItemType)
+            switch (dragNodeTag.ItemType)
             {
                 case ApplicationItemType.CustomGroupOnCustomTab:
                 case ApplicationItemType.CustomControl:
-                    nodeToChange = tingdragnode.ItemNode;
+                    nodeToChange = dragNodeTag.ItemNode;
                     break;
                 case ApplicationItemType.StandardControlOnCustomGroup:
-                    foreach (XmlNode childNode in xmlTingParent)
+                    foreach (XmlNode childNode in xmlParent)
                     {
-                        if (childNode.Name == "e3Control" && childNode.Attributes["e3ControlID"].Value == tingdragnode.ItemNode.Attributes["id"].Value)
+                        if (childNode.Name == "e3Control" && childNode.Attributes["e3ControlID"].Value == dragNodeTag.ItemNode.Attributes["id"].Value)
                         {
                             nodeToChange = childNode;
                             break;
@@ -1644,9 +1644,9 @@ namespace ApplicationConfigurationManager
                     }
                     break;
                 case ApplicationItemType.StandardGroupOnCustomTab:
-                    foreach (XmlNode childNode in xmlTingParent)
+                    foreach (XmlNode childNode in xmlParent)
                     {
-                        if (childNode.Name == "e3Group" && childNode.Attributes["e3GroupID"].Value == tingdragnode.ItemNode.Attributes["id"].Value)
+                        if (childNode.Name == "e3Group" && childNode.Attributes["e3GroupID"].Value == dragNodeTag.ItemNode.Attributes["id"].Value)
                         {
                             nodeToChange = childNode;
                             break;
@@ -1659,14 +1659,14 @@ namespace ApplicationConfigurationManager
             // C, D with D dropped at index 1. D is removed from the XML, leaving A, B, C, and is
             // then inserted before ChildNodes[1] (B), giving A, D, B, C. This mapping holds only
             // while the parent's XML children and its tree children correspond one to one.
-            xmlTingParent.RemoveChild(nodeToChange);
+            xmlParent.RemoveChild(nodeToChange);
             if (_dragNode.Index == 0)
-                xmlTingParent.InsertBefore(nodeToChange, xmlTingParent.ChildNodes[0]);
+                xmlParent.InsertBefore(nodeToChange, xmlParent.ChildNodes[0]);
             else
                 if (_dragNode.Index == _dragParent.Nodes.Count - 1) //Last item
-                xmlTingParent.AppendChild(nodeToChange);
+                xmlParent.AppendChild(nodeToChange);
             else
-                xmlTingParent.InsertBefore(nodeToChange, xmlTingParent.ChildNodes[_dragNode.Index]);
+                xmlParent.InsertBefore(nodeToChange, xmlParent.ChildNodes[_dragNode.Index]);
             CleanupAfterDrag();
             SetDocumentDirty();
         }
