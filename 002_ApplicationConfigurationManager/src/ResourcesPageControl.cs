@@ -424,7 +424,7 @@ namespace ApplicationConfigurationManager
             this._baseNode = this._configurationDocument.SelectSingleNode("E3Config");
             // Only the exact lowercase text "true" turns local help on; "True" or any other value
             // reads as off. This is why the checkbox handler writes the literal lowercase strings.
-            chkLocalHelp.Checked = Util.GetAttributeValue(this._baseNode, "useLocalHelp", "false") == "true" ? true : false;
+            chkLocalHelp.Checked = Util.GetAttributeValue(this._baseNode, "useLocalHelp", "false") == "true";
 
             string helpUrl = Util.GetAttributeValue(this._baseNode, "helpUrl", "http://webhelp.esri.com/arcgisexplorer/900/");
             // Setting Text fires txtHelpPath_TextChanged, which writes helpUrl back into the
@@ -517,12 +517,11 @@ namespace ApplicationConfigurationManager
         {
             // SpecialFolder.Personal is the user's Documents folder. The dialog opens in the first
             // of these folders that exists, from most specific to least.
-            string desktopPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-            string explorerPath = Path.Combine(desktopPath, Resources.ExplorerFolder);
+            string documentsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+            string explorerPath = Path.Combine(documentsPath, Resources.ExplorerFolder);
             string myMapsPath = Path.Combine(explorerPath, Resources.MyBasemaps);
             DirectoryInfo myMapsDir = new DirectoryInfo(myMapsPath);
             DirectoryInfo explorerDir = new DirectoryInfo(explorerPath);
-            DirectoryInfo personalDir = new DirectoryInfo(desktopPath);
 
             OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Filter = Resources.MapsFilter;
@@ -537,7 +536,7 @@ namespace ApplicationConfigurationManager
             }
             else
             {
-                openFileDialog.InitialDirectory = desktopPath;
+                openFileDialog.InitialDirectory = documentsPath;
             }
 
             if (openFileDialog.ShowDialog() == DialogResult.OK)
@@ -868,7 +867,7 @@ namespace ApplicationConfigurationManager
 
         private void chkLocalHelp_CheckedChanged(object sender, EventArgs e)
         {
-            Util.SetAttributeValue(this._baseNode, "useLocalHelp", chkLocalHelp.Checked == true ? "true" : "false");
+            Util.SetAttributeValue(this._baseNode, "useLocalHelp", chkLocalHelp.Checked ? "true" : "false");
             txtHelpPath.Enabled = chkLocalHelp.Checked;
             SetDocumentDirty();
         }
