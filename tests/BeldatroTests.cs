@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>beldatro's jobs, run through its Main as the command line runs it.</summary>
+    /// <summary>beldatro's zip and unzip, run through its Main as the command line runs it.</summary>
     public class BeldatroTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "beldatro-" + Guid.NewGuid().ToString("N"));

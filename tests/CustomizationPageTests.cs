@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The customization page's jobs (C1-C15), on the registry stand-in's items.</summary>
+    /// <summary>The customization page's actions, on the registry stand-in's items.</summary>
     public class CustomizationPageTests : ManagerTest
     {
         private const string Customized = @"<E3Config><Customizations>

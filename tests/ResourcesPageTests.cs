@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The resources page's jobs (R1-R11).</summary>
+    /// <summary>The resources page's actions.</summary>
     public class ResourcesPageTests : ManagerTest
     {
         private const string Configuration = @"<E3Config useLocalHelp='true' helpUrl='/opt/help/'><Customizations/><Resources><ResourceCenter/>
