@@ -416,10 +416,20 @@ namespace Tests
             Link("Properties");
             Assert.Equal(new[] { "Zoom In", "Search" }, Children("Tabs", "Mine", "G1"));
 
-            XmlNodeList controls = Saved().SelectNodes("//group/e3Control");
-            Assert.Equal(new[] { "C_ZoomIn", "C_Search" }, controls.Cast<XmlNode>().Select(c => c.Attributes["e3ControlID"].Value));
-            Assert.Equal(new[] { "small", "large" }, controls.Cast<XmlNode>().Select(c => c.Attributes["size"].Value));
-            Assert.Equal("true", controls[0].Attributes["separator"].Value);
+            Answer<SelectExplorerControlForm>(f =>
+            {
+                Assert.Equal("Zoom In", All<ListBox>(f).Single().SelectedItem.ToString());
+                Assert.Equal("small", All<ComboBox>(f).Single().Text);
+                Assert.True(All<CheckBox>(f).Single().Checked);
+                Ok(f);
+            });
+            Link("Properties");
+            Link("Delete");
+            Assert.Equal(new[] { "Search" }, Children("Tabs", "Mine", "G1"));
+
+            XmlNode control = Saved().SelectSingleNode("//group/e3Control");
+            Assert.Equal("C_Search", control.Attributes["e3ControlID"].Value);
+            Assert.Equal("large", control.Attributes["size"].Value);
         }
 
         [Fact]

@@ -1479,6 +1479,7 @@ namespace ApplicationConfigurationManager
                 Util.SetAttributeValue(configNode, "size", dlg.ButtonSize);
                 Util.SetAttributeValue(configNode, "separator", dlg.ButtonSeparator);
                 XmlNode xmlControl = GetNode(dlg.ExplorerControlIDs[0]);
+                ti.ItemNode = xmlControl;
                 treeView1.SelectedNode.Text = Util.GetAttributeValue(xmlControl, "caption", "control");
                 SetDocumentDirty();
             }
